@@ -467,13 +467,13 @@ namespace AFFilter
 				KeywordDefine define = (KeywordDefine)item;
 				// Icons are drawn right to left: first the action, then the match type for path
 				// rules, then the target kind. Each one moves rect one icon width to the left.
-				Bitmap bmp = (define.Action == ThroughTarget.Append) ? Resources.Append : Resources.Filter;
+				Bitmap bmp = (define.Action == FilterAction.Append) ? Resources.Append : Resources.Filter;
 				Rectangle rect = new Rectangle(e.Bounds.Right - 1 - bmp.Width, e.Bounds.Top + 1, bmp.Width, bmp.Height);
 				g.DrawImage(bmp, rect, new Rectangle(0, 0, bmp.Width, bmp.Height), GraphicsUnit.Pixel);
 				rect.X -= bmp.Width;
 				if (define is PathFilter)
 				{
-					bmp = (((PathFilter)define).SymbolAs == StringAs.Wildcard) ? Resources.Wildcard : Resources.Regex;
+					bmp = (((PathFilter)define).SymbolAs == SymbolAs.WildCard) ? Resources.Wildcard : Resources.Regex;
 					g.DrawImage(bmp, rect, new Rectangle(0, 0, bmp.Width, bmp.Height), GraphicsUnit.Pixel);
 					rect.X -= bmp.Width;
 				}
@@ -498,7 +498,7 @@ namespace AFFilter
 							break;
 					}
 				else if (define is DateFilter)
-					bmp = (((DateFilter)define).DateTarget == DateTarget.FileCreate)
+					bmp = (((DateFilter)define).DateTarget == DateTarget.Creation)
 						? Resources.Create : Resources.LastWrite;
 				else
 					bmp = Resources.FileSize;
