@@ -124,7 +124,11 @@ namespace AFFilter
 						if (result == DialogResult.Retry)
 							continue;
 						else if (result == DialogResult.Abort)
+						{
 							e.Cancel = true;
+							// The dialog stays open, so the rule list again belongs to the selected folder.
+							lastselindex = listFolder.SelectedIndex;
+						}
 					}
 					break;
 				}
