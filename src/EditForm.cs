@@ -568,9 +568,11 @@ namespace AFFilter
 		private void DeleteSelectedDefine()
 		{
 			listDefine.BeginUpdate();
+			// The last selected rule goes first: Mono's ListBox drops the selection of the items
+			// after a removed one.
 			while (listDefine.SelectedIndex != -1)
 			{
-				this.listDefine.Items.RemoveAt(listDefine.SelectedIndex);
+				this.listDefine.Items.RemoveAt(listDefine.SelectedIndices[listDefine.SelectedIndices.Count - 1]);
 			}
 			listDefine.EndUpdate();
 			// Nothing remains selected, so the move and delete buttons are all disabled.
