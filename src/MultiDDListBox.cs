@@ -189,14 +189,16 @@ namespace AFFilter {
             object o;
             // takes selected items after 'dropindex' and puts them before 'dropindex'
             i_x = si.Count - 1;
-            j = si[i_x];
+            // Each index is read from the copy and moved down by the items already moved, because
+            // Mono's ListBox does not shift the live selection when items are inserted.
+            j = ai[i_x];
             while (j > dropindex) {
                 o = oc[j];
                 oc.RemoveAt(j);
                 oc.Insert(dropindex, o);
                 if (--i_x < 0)
                     break;
-                j = si[i_x];
+                j = ai[i_x] + count - 1 - i_x;
             }
             // takes selected items before 'dropindex' and puts them before 'dropindex'
             int shift = 0;
