@@ -10,6 +10,7 @@ namespace AFFilter {
 
 		private Point mousepos;
 		private int lsindex;
+		private int[] dragged;
 
 		public MultiDDListBox() {
 			this.AllowDrop=true;
@@ -36,6 +37,9 @@ namespace AFFilter {
 				// current position, so small jitters during a click do not start a drag.
 				Rectangle r=new Rectangle(e.X-SystemInformation.DragSize.Width/2,e.Y-SystemInformation.DragSize.Height/2,SystemInformation.DragSize.Width,SystemInformation.DragSize.Height);
 				if(!r.Contains(mousepos) && this.SelectedItems.Count>0) {
+					// Mono passes the pointer moves of the drag to this method too; the empty
+					// position keeps them from starting a drag inside the drag.
+					mousepos=Point.Empty;
 					this.DoDragDrop(this,DragDropEffects.Move);
 					// DoDragDrop blocks until the drag ends, so this reset runs afterwards.
 					// Int32.MinValue means no marker is drawn, so the next drag repaints the whole
@@ -123,6 +127,10 @@ namespace AFFilter {
 			// object must be of the same type
 			if(drgevent.Data.GetDataPresent(typeof(MultiDDListBox)) && (MultiDDListBox)drgevent.Data.GetData(typeof(MultiDDListBox))==this) {
 				drgevent.Effect=DragDropEffects.Move;
+				// Mono extends the selection to the pointer before the drop, so the dragged
+				// indices are kept here and put back in OnDragDrop.
+				dragged=new int[this.SelectedIndices.Count];
+				this.SelectedIndices.CopyTo(dragged,0);
 			}
 			base.OnDragEnter(drgevent);
 		}
@@ -228,6 +236,9 @@ namespace AFFilter {
 		protected override void OnDragDrop(DragEventArgs drgevent) {
 			// if the source control is of type MultiDDBox (this) perform drag n drop of selected items
 			if(drgevent.Data.GetDataPresent(typeof(MultiDDListBox))) {
+				this.SelectedIndices.Clear();
+				foreach(int i in dragged)
+					this.SelectedIndices.Add(i);
 				MoveSelection(lsindex);
 			}
 			base.OnDragDrop(drgevent);

@@ -342,6 +342,7 @@ namespace AFFilter.Tests
 			Rules.ClearSelected();
 			Rules.SetSelected(first, true);
 			Rules.SetSelected(second, true);
+			Raise(Rules, "OnDragEnter", Dropped(new DataObject(Rules)));
 			Rectangle rect = Rules.GetItemRectangle(row);
 			PointAt(Rules, new Point(rect.Left + 5, rect.Top + 2));
 			Raise(Rules, "OnQueryContinueDrag", new QueryContinueDragEventArgs(1, false, DragAction.Continue));
