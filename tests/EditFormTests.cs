@@ -40,6 +40,7 @@ namespace AFFilter.Tests
 				answering.Dispose();
 			if (form != null)
 				form.Dispose();
+			form = null;
 			Directory.Delete(root, true);
 		}
 
@@ -460,7 +461,6 @@ namespace AFFilter.Tests
 		[Test]
 		public void OkOnAnInvalidRegexShowsTheErrorAndKeepsTheRuleDialogOpen()
 		{
-			form = null;
 			using (NewDefForm dialog = new NewDefForm(new PathFilter { SymbolAs = SymbolAs.Regex, Keyword = "(" }))
 			{
 				dialog.Show();
