@@ -59,8 +59,11 @@ namespace AFFilter
 		public EditForm(ArrayList basedefs)
 		{
 			// ArrayList.Clone is a shallow copy, so adding or removing folders here leaves the
-			// caller's list unchanged, but the FilterDefine objects are the same instances.
+			// caller's list unchanged. Each FilterDefine is copied too, so Cancel also leaves the
+			// caller's folders and their rules unchanged.
 			filterdefs = (ArrayList)basedefs.Clone();
+			for (int i = 0; i < filterdefs.Count; i++)
+				filterdefs[i] = new FilterDefine((FilterDefine)filterdefs[i]);
 			Initialize();
 		}
 

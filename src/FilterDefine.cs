@@ -4,8 +4,8 @@ using System.Xml.Serialization;
 namespace AFFilter
 {
 	/// <summary>
-	/// One folder with its scope and its ordered rules. EditForm shares these instances with its
-	/// caller, so this is a class.
+	/// One folder with its scope and its ordered rules. EditForm edits copies of them, which share
+	/// the rules, because a rule is replaced and never changed.
 	/// </summary>
 	public class FilterDefine
 	{
@@ -21,6 +21,13 @@ namespace AFFilter
 		public FilterDefine(string folder)
 		{
 			this.folder = folder;
+		}
+
+		public FilterDefine(FilterDefine define)
+		{
+			folder = define.folder;
+			status = define.status;
+			keyworddefines = new ArrayList(define.keyworddefines);
 		}
 
 		/// <summary>
