@@ -76,7 +76,8 @@ namespace AFFilter {
 				// index has not changed.
 				if(n!=-1 && lsindex!=n) {
 					// erase old insertmark if it exists
-					if(lsindex>=0) {
+					// (the end position, Count, has no item rectangle and is erased with the whole control)
+					if(lsindex>=0 && lsindex<this.Items.Count) {
 						Rectangle r=GetItemRectangle(lsindex);
 						// erase by causing a invalidated rectangle to be repainted
 						this.Invalidate(new Rectangle(r.X, r.Y-2, r.Width, 4),true);
@@ -155,9 +156,9 @@ namespace AFFilter {
 			// shift BEGINNING with the last selected item
 			bool atEdge;
 			if (shift > 0)
-				atEdge = ai[ai.Length - 1] == oc.Count - 1;
+				atEdge = ai[ai.Length - 1] + shift > oc.Count - 1;
 			else
-				atEdge = ai[0] == 0;
+				atEdge = ai[0] + shift < 0;
 
 			if (!atEdge) {
 				if (shift > 0) {
