@@ -344,6 +344,10 @@ namespace AFFilter.Tests
 			Rules.SetSelected(first, true);
 			Rules.SetSelected(second, true);
 			Raise(Rules, "OnDragEnter", Dropped(new DataObject(Rules)));
+			// The pointer passes below the last rule before it comes to the row.
+			Rectangle last = Rules.GetItemRectangle(Rules.Items.Count - 1);
+			PointAt(Rules, new Point(last.Left + 5, last.Bottom + 2));
+			Raise(Rules, "OnQueryContinueDrag", new QueryContinueDragEventArgs(1, false, DragAction.Continue));
 			Rectangle rect = Rules.GetItemRectangle(row);
 			PointAt(Rules, new Point(rect.Left + 5, rect.Top + 2));
 			Raise(Rules, "OnQueryContinueDrag", new QueryContinueDragEventArgs(1, false, DragAction.Continue));
@@ -419,11 +423,19 @@ namespace AFFilter.Tests
 		[Test]
 		public void OkSavesEveryFolderWithItsRulesAndCancelSavesNothing()
 		{
-			Start(Folder(dirA, "*.tmp"), Folder(dirB));
+			Program.SaveSetting(new ArrayList { Folder(dirA, "*.tmp"), Folder(dirB) });
+			ArrayList given = Program.LoadSetting();
+			form = new EditForm(given);
+			form.Show();
 			Folders.SelectedIndex = 0;
+			Rules.SelectedIndex = 0;
 			Click("btnDefMinus");
+			Menu("cmOnly");
 			Click("btnCancel");
 			Assert.AreEqual(new[] { "*.tmp" }, Texts(((FilterDefine)Program.LoadSetting()[0]).keyworddefines));
+			// The caller's folders are left as they were given.
+			Assert.AreEqual(new[] { "*.tmp" }, Texts(((FilterDefine)given[0]).keyworddefines));
+			Assert.AreEqual(FolderCheck.Ignore, ((FilterDefine)given[0]).status);
 
 			form = new EditForm(Program.LoadSetting());
 			form.Show();
