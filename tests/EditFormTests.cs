@@ -45,13 +45,16 @@ namespace AFFilter.Tests
 		}
 
 		/// <summary>
-		/// Saves the folders, then starts the editor over what was saved, as Program does.
+		/// Saves the folders, then starts the editor over what was saved, as Program does, and
+		/// returns the list it was given.
 		/// </summary>
-		private void Start(params FilterDefine[] saved)
+		private ArrayList Start(params FilterDefine[] saved)
 		{
 			Program.SaveSetting(new ArrayList(saved));
-			form = new EditForm(Program.LoadSetting());
+			ArrayList given = Program.LoadSetting();
+			form = new EditForm(given);
 			form.Show();
+			return given;
 		}
 
 		private static FilterDefine Folder(string path, params string[] keywords)
@@ -423,10 +426,7 @@ namespace AFFilter.Tests
 		[Test]
 		public void OkSavesEveryFolderWithItsRulesAndCancelSavesNothing()
 		{
-			Program.SaveSetting(new ArrayList { Folder(dirA, "*.tmp"), Folder(dirB) });
-			ArrayList given = Program.LoadSetting();
-			form = new EditForm(given);
-			form.Show();
+			ArrayList given = Start(Folder(dirA, "*.tmp"), Folder(dirB));
 			Folders.SelectedIndex = 0;
 			Rules.SelectedIndex = 0;
 			Click("btnDefMinus");
