@@ -193,44 +193,44 @@ namespace AFFilter {
             si.CopyTo(ai, 0); // copies selected indices to buffer
 
             ListBox.ObjectCollection oc = this.Items;
-            int i_x, j;
+            int i, j;
             int count = si.Count, n = dropindex;
             object o;
             // takes selected items after 'dropindex' and puts them before 'dropindex'
-            i_x = si.Count - 1;
+            i = si.Count - 1;
             // Each index is read from the copy and moved down by the items already moved, because
             // Mono's ListBox does not shift the live selection when items are inserted.
-            j = ai[i_x];
+            j = ai[i];
             while (j > dropindex) {
                 o = oc[j];
                 oc.RemoveAt(j);
                 oc.Insert(dropindex, o);
-                if (--i_x < 0)
+                if (--i < 0)
                     break;
-                j = ai[i_x] + count - 1 - i_x;
+                j = ai[i] + count - 1 - i;
             }
             // takes selected items before 'dropindex' and puts them before 'dropindex'
             int shift = 0;
-            i_x = 0;
+            i = 0;
             // Each item before the drop point is inserted at n and then removed, so n stays the
             // target. Later indices drop by the number already moved (shift).
-            j = ai[i_x];
+            j = ai[i];
             while (j < n) {
                 o = oc[j];
                 oc.Insert(n, o);
                 oc.RemoveAt(j);
-                i_x++;
+                i++;
                 shift++;
-                if (i_x >= ai.Length)
+                if (i >= ai.Length)
                     break;
-                j = ai[i_x] - shift;
+                j = ai[i] - shift;
             }
             // updates selected indeces array
             si.Clear();
             // For example, with A B C D E, B and E selected and dropindex 3, the list becomes A C
             // B E D and the selection becomes 2 and 3.
-            for (i_x = 0; i_x < count; i_x++)
-                si.Add((dropindex - shift) + i_x);
+            for (i = 0; i < count; i++)
+                si.Add((dropindex - shift) + i);
             this.EndUpdate();
 		}
 
