@@ -194,7 +194,7 @@ namespace AFFilter {
 
             ListBox.ObjectCollection oc = this.Items;
             int i, j;
-            int count = si.Count, n = dropindex;
+            int count = si.Count;
             object o;
             // takes selected items after 'dropindex' and puts them before 'dropindex'
             i = si.Count - 1;
@@ -212,12 +212,12 @@ namespace AFFilter {
             // takes selected items before 'dropindex' and puts them before 'dropindex'
             int shift = 0;
             i = 0;
-            // Each item before the drop point is inserted at n and then removed, so n stays the
-            // target. Later indices drop by the number already moved (shift).
+            // Each item before the drop point is inserted at dropindex and then removed, so
+            // dropindex stays the target. Later indices drop by the number already moved (shift).
             j = ai[i];
-            while (j < n) {
+            while (j < dropindex) {
                 o = oc[j];
-                oc.Insert(n, o);
+                oc.Insert(dropindex, o);
                 oc.RemoveAt(j);
                 i++;
                 shift++;
