@@ -605,7 +605,7 @@ namespace AFFilter
 		/// This copies the selected rules, in selection order, to the clipboard as one
 		/// KeywordDefine array under the AFDefine format.
 		/// </summary>
-		private void SetClipBorard()
+		private void SetClipboard()
 		{
 			int cnt = this.listDefine.SelectedItems.Count;
 			if (cnt == 0)
@@ -622,13 +622,13 @@ namespace AFFilter
 		/// </summary>
 		private void cmCut_Click(object sender, System.EventArgs e)
 		{
-			SetClipBorard();
+			SetClipboard();
 			DeleteSelectedDefine();
 		}
 
 		private void cmCopy_Click(object sender, System.EventArgs e)
 		{
-			SetClipBorard();
+			SetClipboard();
 		}
 
 		private void cmPaste_Click(object sender, System.EventArgs e)
